@@ -1,6 +1,7 @@
 using AnswerCardScanner;
 using AnswerCardScanner.Update.Download;
 using AnswerCardScanner.Update.Download.Download;
+using Quanevel.Common.Utility.Logger;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;

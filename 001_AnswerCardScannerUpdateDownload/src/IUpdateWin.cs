@@ -1,0 +1,9 @@
+namespace AnswerCardScanner.Update.Download
+{
+    public interface IUpdateWin
+    {
+        void Close();
+
+        void Hide();
+    }
+}
