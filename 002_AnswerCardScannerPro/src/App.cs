@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Linq;
 using System.Windows;
 using AnswerCardScanner.Update.Download;
+using AnswerCardScannerPro.AliOSS;
 using AnswerCardScannerPro.Models;
 using AnswerCardScannerPro.Network.TXOSS;
 using AnswerCardScannerPro.Service;

@@ -135,12 +135,26 @@ namespace AnswerCardScannerPro.AliOSS
         /// <summary>
         /// 考试id
         /// </summary>
-        public int ExamId { get; set; }
+        public string ExamId { get; set; }
 
         /// <summary>
         /// 科目id
         /// </summary>
-        public int SubjectId { get; set; }
+        public string SubjectId { get; set; }
+
+        /// <summary>
+        /// The student this page belongs to, as App rebuilds it from the saved rows.
+        /// </summary>
+        public string UserId { get; set; }
+        public string machineNo { get; set; }
+        public string batchNo { get; set; }
+        public string SubjectNumId { get; set; }
+        public string ExamNumId { get; set; }
+        public int scanOrder { get; set; }
+        public string recogParam { get; set; }
+        public string OrgaId { get; set; }
+        public int page { get; set; }
+        public string picName { get; set; }
 
         public string EndPoint;
 

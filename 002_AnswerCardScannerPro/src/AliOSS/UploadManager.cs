@@ -52,6 +52,14 @@ namespace AnswerCardScannerPro.AliOSS
         }
 
         /// <summary>
+        /// The tasks added so far; App picks an upload thread from it so the five take turns.
+        /// </summary>
+        public int UploadingCount
+        {
+            get { return UploadingTask.Count; }
+        }
+
+        /// <summary>
         /// 全部上传任务
         /// </summary>
         public List<OssUploadInfo> AllUploadingTask { get; private set; }
