@@ -1,6 +1,5 @@
 using AnswerCardScanner;
 using AnswerCardScanner.Update.Download;
-using AnswerCardScannerPro.Core.Commands;
 using AnswerCardScannerPro.Core.ViewModel;
 using AnswerCardScannerPro.Models;
 using AnswerCardScannerPro.Network;

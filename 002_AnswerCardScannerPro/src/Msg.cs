@@ -16,19 +16,19 @@ namespace AnswerCardScannerPro
             return new MsgWindow(title, content, okText, cancelText, MsgWindow.MsgTypeEnum.Confirm) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner) == true;
         }
 
-        public static void ShowWarning(string title, string content, DependencyObject owner = null, string okText = "")
+        public static bool ShowWarning(string title, string content, DependencyObject owner = null, string okText = "")
         {
-            new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Warning, okText) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner);
+            return new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Warning, okText) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner) == true;
         }
 
-        public static void ShowError(string title, string content, DependencyObject owner = null)
+        public static bool ShowError(string title, string content, DependencyObject owner = null)
         {
-            new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Error) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner);
+            return new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Error) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner) == true;
         }
 
-        public static void ShowInfo(string title, string content, DependencyObject owner = null)
+        public static bool ShowInfo(string title, string content, DependencyObject owner = null)
         {
-            new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Info) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner);
+            return new MsgWindow(title, content, MsgWindow.MsgTypeEnum.Info) { WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog(owner) == true;
         }
 
         public static void ShowPrompt(string content, DependencyObject owner = null)
