@@ -18,7 +18,7 @@ namespace AnswerCardScannerPro.Network.TXOSS
         /// <summary>
         /// How long a failed upload waits before it queues itself again.
         /// </summary>
-        public static TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
 
         private readonly OssInfo ossInfo;
         private readonly Student student;
@@ -96,10 +96,10 @@ namespace AnswerCardScannerPro.Network.TXOSS
             }
             catch (Exception ex)
             {
+                // The row stays at 0 (uploading), so a restart queues the page again; a page whose
+                // file is gone is not retried.
                 Log.Error("上传失败:" + UploadInfo.LocalFile, ex);
-                UploadInfo.Status = 2;
-                dal.UpdateStatus(UploadInfo.LocalTaskId, 2);
-                if (!(ex is FileNotFoundException))
+                if (File.Exists(UploadInfo.LocalFile))
                 {
                     Thread.Sleep(RetryDelay);
                     RetryLater();
