@@ -14,6 +14,8 @@ namespace AnswerCardScanner.Tests
 {
     public class UploadTests
     {
+        private readonly ScanServer.ScanServer server = TestServer.Instance;
+
         public UploadTests()
         {
             DatabaseManager.InitLocalDB();
