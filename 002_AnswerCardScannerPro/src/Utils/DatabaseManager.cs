@@ -32,6 +32,23 @@ namespace AnswerCardScannerPro.Utils
         }
 
         /// <summary>
+        /// Runs one statement whose values are the parameters @p0, @p1, ... in order; null is NULL.
+        /// </summary>
+        public static int Execute(string sql, params object[] values)
+        {
+            using (var connection = Open())
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                }
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
         /// 初始化本地数据库：creates the file and the tables the DALs use when absent.
         /// </summary>
         public static void InitLocalDB()

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Fleck;
 using Newtonsoft.Json;
@@ -152,12 +151,7 @@ namespace AnswerCardScannerWebSocket
                     return false;
                 }
                 var bytes = File.ReadAllBytes(path);
-                string md5;
-                using (var hash = MD5.Create())
-                {
-                    md5 = BitConverter.ToString(hash.ComputeHash(bytes)).Replace("-", "");
-                }
-                if (!string.Equals(md5, ks.md5, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(bytes.ToMD5Bytes().ToHexString(), ks.md5, StringComparison.OrdinalIgnoreCase))
                 {
                     Log.Error("证书校验失败:" + keyStoreFileName, "", "1");
                     return false;

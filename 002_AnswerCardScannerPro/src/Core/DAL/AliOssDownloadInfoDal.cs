@@ -12,27 +12,13 @@ namespace AnswerCardScannerPro.Core.DAL
     {
         public void AddBatch(List<OssDownloadInfo> list)
         {
-            using (var connection = DatabaseManager.Open())
+            foreach (var info in list)
             {
-                foreach (var info in list)
-                {
-                    using (var command = connection.CreateCommand())
-                    {
-                        command.CommandText = @"INSERT OR REPLACE INTO OssDownloadInfo (LocalTaskId, LocalFile, LocalTempFile,
-                            FileMd5, Crc64, RemoteFile, BucketName, NextStartByte, RemoteFileLength)
-                            VALUES (@id, @file, @temp, @md5, @crc, @remote, @bucket, @next, @length)";
-                        command.Parameters.AddWithValue("@id", info.LocalTaskId);
-                        command.Parameters.AddWithValue("@file", (object)info.LocalFile ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@temp", (object)info.LocalTempFile ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@md5", (object)info.FileMd5 ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@crc", (object)info.Crc64 ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@remote", (object)info.RemoteFile ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@bucket", (object)info.BucketName ?? DBNull.Value);
-                        command.Parameters.AddWithValue("@next", info.NextStartByte);
-                        command.Parameters.AddWithValue("@length", info.RemoteFileLength);
-                        command.ExecuteNonQuery();
-                    }
-                }
+                DatabaseManager.Execute(@"INSERT OR REPLACE INTO OssDownloadInfo (LocalTaskId, LocalFile, LocalTempFile,
+                    FileMd5, Crc64, RemoteFile, BucketName, NextStartByte, RemoteFileLength)
+                    VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                    info.LocalTaskId, info.LocalFile, info.LocalTempFile, info.FileMd5, info.Crc64,
+                    info.RemoteFile, info.BucketName, info.NextStartByte, info.RemoteFileLength);
             }
         }
 

@@ -64,20 +64,6 @@ namespace AnswerCardScannerPro.Core.DAL
             return info;
         }
 
-        private int Execute(string sql, params object[] values)
-        {
-            using (var connection = DatabaseManager.Open())
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = sql;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
-                }
-                return command.ExecuteNonQuery();
-            }
-        }
-
         /// <summary>
         /// All rows, or with onlyFailed the status 2 rows: the ones to retry or report again.
         /// </summary>
@@ -106,7 +92,7 @@ namespace AnswerCardScannerPro.Core.DAL
         {
             var sql = string.Format("INSERT OR REPLACE INTO {0} ({1}) VALUES ({2})", table,
                 string.Join(",", Columns), string.Join(",", Columns.Select((c, i) => "@p" + i)));
-            return Execute(sql, Values(info));
+            return DatabaseManager.Execute(sql, Values(info));
         }
 
         public void AddBatch(List<OssUploadInfo> list)
@@ -119,28 +105,28 @@ namespace AnswerCardScannerPro.Core.DAL
 
         public int UpdateProgress(OssUploadInfo info)
         {
-            return Execute("UPDATE " + table + " SET NextStartPart = @p0, UploadId = @p1, ETag = @p2 WHERE LocalTaskId = @p3",
+            return DatabaseManager.Execute("UPDATE " + table + " SET NextStartPart = @p0, UploadId = @p1, ETag = @p2 WHERE LocalTaskId = @p3",
                 info.NextStartPart, info.UploadId, info.GetETagString(), info.LocalTaskId);
         }
 
         public int UpdateStatus(string taskId, int status)
         {
-            return Execute("UPDATE " + table + " SET Status = @p0 WHERE LocalTaskId = @p1", status, taskId);
+            return DatabaseManager.Execute("UPDATE " + table + " SET Status = @p0 WHERE LocalTaskId = @p1", status, taskId);
         }
 
         public int UpdateStatusByStudentkey(string studentKey, int status)
         {
-            return Execute("UPDATE " + table + " SET Status = @p0 WHERE StudentKey = @p1", status, studentKey);
+            return DatabaseManager.Execute("UPDATE " + table + " SET Status = @p0 WHERE StudentKey = @p1", status, studentKey);
         }
 
         public int DeleteStudent(string studentKey)
         {
-            return Execute("DELETE FROM " + table + " WHERE StudentKey = @p0", studentKey);
+            return DatabaseManager.Execute("DELETE FROM " + table + " WHERE StudentKey = @p0", studentKey);
         }
 
         public int DeleteOne(string taskId)
         {
-            return Execute("DELETE FROM " + table + " WHERE LocalTaskId = @p0", taskId);
+            return DatabaseManager.Execute("DELETE FROM " + table + " WHERE LocalTaskId = @p0", taskId);
         }
     }
 
