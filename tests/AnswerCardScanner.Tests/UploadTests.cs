@@ -87,5 +87,27 @@ namespace AnswerCardScanner.Tests
             Assert.Equal(3, row.ETagList.Count);
             Assert.Equal(3, row.TotalParts);
         }
+
+        [Fact]
+        public void AnAliyunUploadThatTheStorageRefusesLeavesItsRowFailedForRetry()
+        {
+            var file = Path.Combine(TestServer.NewFolder("scan"), "S3_1.jpg");
+            var student = Page(file, 100);
+            var oss = QuanonexServices.GetOssInfo("OrgA");
+            oss.EndPoint = file; // a file where the storage folder should be: the first call fails
+            var uploader = new AnswerCardScannerPro.Network.AliOSS.Uploader(file, oss, "pictures/S3_1.jpg", 1, "", 0, student, 1024);
+
+            try
+            {
+                uploader.Start();
+            }
+            catch (FileNotFoundException)
+            {
+                // UploadManager.NetError names WPF's Application, which Mono does not have.
+            }
+
+            var row = new AliOssUploadInfoDal().GetList(true).Single(r => r.LocalTaskId == uploader.UploadInfo.LocalTaskId);
+            Assert.Equal(2, row.Status);
+        }
     }
 }

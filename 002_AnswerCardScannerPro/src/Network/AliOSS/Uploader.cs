@@ -48,10 +48,10 @@ namespace AnswerCardScannerPro.Network.AliOSS
                 info.LocalFileLength = new FileInfo(info.LocalFile).Length;
                 info.PartSize = partSize;
                 info.TotalParts = (int)Math.Max(1, (info.LocalFileLength + partSize - 1) / partSize);
-                info.UploadId = client.InitiateMultipartUpload(info.BucketName, info.RemoteFile);
                 info.ETagList = new List<PartETag>();
                 manager.AddTask(info);
                 manager.AddProgress(info);
+                info.UploadId = client.InitiateMultipartUpload(info.BucketName, info.RemoteFile);
                 using (var file = File.OpenRead(info.LocalFile))
                 {
                     for (int part = 1; part <= info.TotalParts; part++)
