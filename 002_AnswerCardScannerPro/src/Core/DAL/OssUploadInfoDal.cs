@@ -55,8 +55,8 @@ namespace AnswerCardScannerPro.Core.DAL
                 SubjectId = text("SubjectId"), EndPoint = text("EndPoint"), AccessKeyId = text("AccessKeyId"),
                 StudentKey = text("StudentKey"), AccessKeySecret = text("AccessKeySecret"), Status = (int)number("Status"),
                 ExamName = text("ExamName"), SubjectName = text("SubjectName"), UserId = text("UserId"),
-                machineNo = text("MachineNo"), batchNo = text("BatchNo"), SubjectNumId = text("SubjectNumId"),
-                ExamNumId = text("ExamNumId"), scanOrder = (int)number("ScanOrder"), recogParam = text("RecogParam"),
+                machineNo = text("MachineNo"), batchNo = text("BatchNo"), SubjectNumId = text("SubjectNumId") ?? text("SubjectId"),
+                ExamNumId = text("ExamNumId") ?? text("ExamId"), scanOrder = (int)number("ScanOrder"), recogParam = text("RecogParam"),
                 OrgaId = text("OrgaId"), page = (int)number("Page"), picName = text("PicName")
             };
             info.NextStartPart = (int)number("NextStartPart");
