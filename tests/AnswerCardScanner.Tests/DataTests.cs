@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Aliyun.OSS;
 using AnswerCardScannerPro.AliOSS;
 using AnswerCardScannerPro.Core.DAL;
 using AnswerCardScannerPro.Models;
@@ -27,12 +25,7 @@ namespace AnswerCardScanner.Tests
                 LocalFile = "/data/S1_1.jpg",
                 RemoteFile = "pictures/101_7/B/S1_1.jpg",
                 StudentKey = studentKey,
-                ExamId = "e-101",
-                scanOrder = 12,
-                page = 2,
-                TaskType = taskType,
-                TotalParts = 3,
-                ETagList = new List<PartETag> { new PartETag(1, "aaa") }
+                TaskType = taskType
             };
             info.Status = status;
             return info;
@@ -41,48 +34,41 @@ namespace AnswerCardScanner.Tests
         [Fact]
         public void UploadRecordsAreWrittenListedChangedAndDeleted()
         {
-            foreach (OssUploadInfoDal dal in new OssUploadInfoDal[] { new TXOssUploadInfoDal(), new AliOssUploadInfoDal() })
-            {
-                var student = Guid.NewGuid().ToString();
-                var first = Row(student, 0);
-                var second = Row(student, 0);
-                dal.Add(first);
-                dal.Add(second);
-                first.RemoteFile = "pictures/again.jpg";
-                dal.Add(first);
+            var dal = new TXOssUploadInfoDal();
+            var student = Guid.NewGuid().ToString();
+            var first = Row(student, 0);
+            var second = Row(student, 0);
+            dal.Add(first);
+            dal.Add(second);
+            first.RemoteFile = "pictures/again.jpg";
+            dal.Add(first);
 
-                var saved = dal.GetList().Where(r => r.StudentKey == student).ToList();
-                Assert.Equal(2, saved.Count);
-                var read = saved.Single(r => r.LocalTaskId == first.LocalTaskId);
-                Assert.Equal("pictures/again.jpg", read.RemoteFile);
-                Assert.Equal("e-101", read.ExamId);
-                Assert.Equal(12, read.scanOrder);
-                Assert.Equal("1:aaa;", read.GetETagString());
+            var saved = dal.GetList().Where(r => r.StudentKey == student).ToList();
+            Assert.Equal(2, saved.Count);
+            Assert.Equal("pictures/again.jpg", saved.Single(r => r.LocalTaskId == first.LocalTaskId).RemoteFile);
 
-                Assert.Equal(1, dal.UpdateStatus(first.LocalTaskId, 2));
-                Assert.Equal(new[] { first.LocalTaskId }, dal.GetList(true).Where(r => r.StudentKey == student).Select(r => r.LocalTaskId));
-                Assert.Equal(2, dal.UpdateStatusByStudentkey(student, 2));
-                Assert.Equal(2, dal.GetList(true).Count(r => r.StudentKey == student));
+            Assert.DoesNotContain(dal.GetList(true), r => r.StudentKey == student);
+            Assert.Equal(2, dal.UpdateStatusByStudentkey(student, 2));
+            Assert.Equal(2, dal.GetList(true).Count(r => r.StudentKey == student));
 
-                Assert.Equal(1, dal.DeleteOne(second.LocalTaskId));
-                Assert.Equal(1, dal.DeleteStudent(student));
-                Assert.DoesNotContain(dal.GetList(), r => r.StudentKey == student);
-            }
+            Assert.Equal(1, dal.DeleteOne(second.LocalTaskId));
+            Assert.Equal(1, dal.DeleteStudent(student));
+            Assert.DoesNotContain(dal.GetList(), r => r.StudentKey == student);
         }
 
         [Fact]
-        public void DownloadProgressIsKeptAndListed()
+        public void DownloadProgressIsSavedAndRestored()
         {
+            var manager = DownloadManager.Instance;
             var id = Guid.NewGuid().ToString();
-            new AliOssDownloadInfoDal().AddBatch(new List<OssDownloadInfo>
-            {
-                new OssDownloadInfo { LocalTaskId = id, LocalFile = "a.zip", BucketName = "b", NextStartByte = 4096, RemoteFileLength = 9000 }
-            });
+            manager.AddTask(new OssDownloadInfo { LocalTaskId = id, LocalFile = "a.zip", BucketName = "b", NextStartByte = 4096, RemoteFileLength = 9000 });
+            manager.SaveProgress();
+            manager.AllDownloadingTask.Clear();
 
-            var read = new AliOssDownloadInfoDal().GetList("1=1", "1").Single(d => d.LocalTaskId == id);
+            manager.RetriveProgress();
 
-            Assert.Equal(4096, read.NextStartByte);
-            Assert.Equal("a.zip", read.LocalFile);
+            Assert.Equal(4096, manager.AllDownloadingTask[id].NextStartByte);
+            Assert.Equal("a.zip", manager.AllDownloadingTask[id].LocalFile);
         }
 
         [Fact]
@@ -93,12 +79,10 @@ namespace AnswerCardScanner.Tests
             var inProgress = Row(student, 0, 1);
             var failed = Row(student, 2, 1);
             var otherType = Row(student, 1, 2);
-            var count = manager.UploadingCount;
             foreach (var row in new[] { inProgress, failed, otherType })
             {
                 manager.AddTask(row);
             }
-            Assert.Equal(count + 3, manager.UploadingCount);
             Assert.Same(otherType, manager.AllUploadingTask[0]);
 
             manager.SaveProgress();

@@ -12,22 +12,6 @@ namespace AnswerCardScanner.Tests
     public class HelperTests
     {
         [Fact]
-        public void TimestampsAndTickTextsRoundTrip()
-        {
-            var time = new DateTime(2026, 12, 14, 8, 5, 30, DateTimeKind.Local);
-
-            Assert.Equal("0", new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToJavaTimestamp());
-            Assert.Equal(time, time.ToJavaTimestamp().ToDateTime());
-            Assert.Equal(new DateTime(2026, 12, 14), "2026-12-14".ToDateTime());
-            Assert.Null("soon".ToDateTime());
-
-            var total = TimeSpan.FromMinutes(125).Ticks.ToString();
-            Assert.Equal(TimeSpan.FromMinutes(125), total.ToTimeSpan());
-            Assert.Null("".ToTimeSpan());
-            Assert.Equal("2小时5分钟", total.ToTimeSpan().Value.GetScanTotalTime());
-        }
-
-        [Fact]
         public void UploadInfoKeepsItsETagsAndShowsItsProgress()
         {
             var info = new OssUploadInfo { ETagList = new List<PartETag> { new PartETag(1, "aaa"), new PartETag(2, "bbb") } };

@@ -117,6 +117,11 @@ namespace AnswerCardScanner.Tests
                 Assert.Equal("119", (string)reply["errorCode"]);
                 Assert.Equal("a-1", (string)reply["actionId"]);
 
+                client.Send("{\"action\":\"Authentication\",\"actionId\":\"a-3\"}");
+                Assert.True(received.TryTake(out reply, 10000));
+                Assert.Null((string)reply["errorCode"]);
+                Assert.Equal("a-3", (string)reply["actionId"]);
+
                 client.Send("{\"action\":\"Nothing\",\"actionId\":\"a-2\"}");
                 Assert.True(received.TryTake(out reply, 10000));
                 Assert.Equal(((int)HttpState.RequestError).ToString(), (string)reply["errorCode"]);

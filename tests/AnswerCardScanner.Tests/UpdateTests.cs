@@ -102,19 +102,21 @@ namespace AnswerCardScanner.Tests
         }
 
         [Fact]
-        public void RemoveTaskAndClearEndedDropTheirTasks()
+        public void TheUpdateWindowClearsEndedTasksAndReplacesAnUnfinishedOne()
         {
+            UpdateService.RegisterApp(new UpdateApp());
+            Package("1.2.0.0", 2048);
+            UpdateService.CleanVersion();
+            var version = UpdateService.GetNewVersion();
             var manager = TransportManager<Downloader, DownloadManager>.Instance;
-            var waiting = manager.Add((Downloader)new DownloadInfo().Create("http://127.0.0.1:1/x", "x", "x", "waiting", "u1").CreateTask(), false);
             Package("0.9.0.2", 10);
-            Download("http://127.0.0.1:18080/download/0.9.0.2.zip", Path.Combine(TestServer.NewFolder("down"), "c.zip"), "ended", new List<double>());
+            var ended = Download("http://127.0.0.1:18080/download/0.9.0.2.zip", Path.Combine(TestServer.NewFolder("down"), "c.zip"), "ended", new List<double>());
+            var unfinished = manager.Add((Downloader)new DownloadInfo().Create("http://127.0.0.1:1/x", "x", "x", "u1_" + version.id, "u1").CreateTask(), false);
 
-            manager.ClearEnded();
-            Assert.DoesNotContain(manager.TaskList, t => t.Id == "ended");
-            Assert.Contains(manager.TaskList, t => t.Id == "waiting");
+            new UpdateWindowViewModel(new UpdateWin(), version);
 
-            manager.RemoveTask("waiting");
-            Assert.DoesNotContain(manager.TaskList, t => t.Id == "waiting");
+            Assert.DoesNotContain(ended, manager.TaskList);
+            Assert.NotSame(unfinished, manager.TaskList.Single(t => t.Id == "u1_" + version.id));
         }
 
         [Fact]
