@@ -1,9 +1,8 @@
 // Stand-in for the Tencent COS SDK, which NuGet does not serve here: only PutObject, which
 // TXOssUploader calls. It keeps each object as a file under the folder its region names,
-// <folder>/<bucket>/<key>, and answers the object's MD5 as its ETag.
+// <folder>/<bucket>/<key>.
 using System;
 using System.IO;
-using System.Security.Cryptography;
 
 namespace COSXML
 {
@@ -19,11 +18,6 @@ namespace COSXML
         public string Bucket { get; private set; }
         public string Key { get; private set; }
         public string SrcPath { get; private set; }
-    }
-
-    public class PutObjectResult
-    {
-        public string eTag { get; set; }
     }
 
     public class CosXmlServer
@@ -42,16 +36,11 @@ namespace COSXML
             folder = region;
         }
 
-        public PutObjectResult PutObject(PutObjectRequest request)
+        public void PutObject(PutObjectRequest request)
         {
             var target = Path.Combine(folder, request.Bucket, request.Key);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(request.SrcPath, target, true);
-            using (var md5 = MD5.Create())
-            using (var stream = File.OpenRead(target))
-            {
-                return new PutObjectResult { eTag = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "") };
-            }
         }
     }
 }

@@ -23,14 +23,12 @@ namespace Fleck
         bool IsAvailable { get; }
 
         void Send(string message);
-
-        void Close();
     }
 
     /// <summary>
     /// A server at a location such as ws://127.0.0.1:8181/path (wss with a Certificate).
     /// </summary>
-    public class WebSocketServer : IDisposable
+    public class WebSocketServer
     {
         private readonly Uri location;
         private WebSocketSharp.Server.WebSocketServer server;
@@ -57,14 +55,6 @@ namespace Fleck
             server.Start();
         }
 
-        public void Dispose()
-        {
-            if (server != null && server.IsListening)
-            {
-                server.Stop();
-            }
-        }
-
         private class Session : WebSocketBehavior, IWebSocketConnection
         {
             private readonly Action<IWebSocketConnection> config;
@@ -88,11 +78,6 @@ namespace Fleck
             void IWebSocketConnection.Send(string message)
             {
                 Send(message);
-            }
-
-            public void Close()
-            {
-                Sessions.CloseSession(ID);
             }
 
             protected override void OnOpen()

@@ -5,32 +5,30 @@ using System.Reflection;
 
 namespace NTwain.Data
 {
-    public enum ReturnCode { Success, Failure, CheckStatus, Cancel, DSEvent, NotDSEvent, XferDone, EndOfList }
+    public enum ReturnCode { Success, Failure }
 
-    public enum DataGroups { Control, Image, Audio }
+    public enum DataGroups { Image }
 
-    public enum SupportedSize { None, A4, JisB5, USLetter, USLegal, A5, IsoB4, IsoB6, USLedger, USExecutive, A3 }
+    public enum SupportedSize { A4, A3 }
 
-    public enum PixelType { BlackWhite, Gray, RGB }
+    public enum PixelType { Gray, RGB }
 
     public enum BoolType { False, True }
 
     public enum Duplex { None, OnePass, TwoPass }
 
-    public enum XferMech { Native, File, Memory, MemFile }
+    public enum XferMech { Native }
 
-    public enum FilterType { Red, Green, Blue, None, White, Cyan, Magenta, Yellow, Black }
+    public enum FilterType { None }
 
-    public enum BlankPage { Disable = -2, Auto = -1 }
+    public enum BlankPage { Disable = -2 }
 
-    public enum QuerySupports { None = 0, Get = 1, Set = 2, GetDefault = 4, GetCurrent = 8, Reset = 16 }
+    public enum QuerySupports { None = 0, Get = 1, Set = 2 }
 
     public enum CapabilityId
     {
-        CapSupportedCaps, CapXferCount, CapDuplex, CapDuplexEnabled, CapFeederLoaded, ICapXferMech,
-        ICapSupportedSizes, ICapPixelType, ICapXResolution, ICapYResolution, ICapAutomaticBorderDetection,
-        ICapAutomaticDeskew, ICapAutomaticRotate, ICapFilter, ICapGamma, ICapContrast, ICapBrightness,
-        ICapAutoBright, ICapAutoDiscardBlankPages
+        CapXferCount, CapDuplex, CapDuplexEnabled, ICapXferMech, ICapSupportedSizes, ICapPixelType,
+        ICapXResolution, ICapYResolution, ICapAutomaticBorderDetection, ICapAutomaticDeskew
     }
 
     /// <summary>
@@ -68,13 +66,9 @@ namespace NTwain.Data
     /// </summary>
     public class TWIdentity
     {
-        public string ProductName { get; set; }
-
-        public DataGroups DataGroup { get; set; }
-
         public static TWIdentity CreateFromAssembly(DataGroups supportedGroups, Assembly assembly)
         {
-            return new TWIdentity { ProductName = assembly.GetName().Name, DataGroup = supportedGroups };
+            return new TWIdentity();
         }
     }
 }

@@ -8,7 +8,7 @@ using NTwain.Data;
 
 namespace NTwain
 {
-    public enum SourceEnableMode { NoUI, ShowUI, ShowUIOnly }
+    public enum SourceEnableMode { NoUI, ShowUI }
 
     public class TransferReadyEventArgs : EventArgs
     {
@@ -141,10 +141,8 @@ namespace NTwain
 
         public TwainSession(TWIdentity appId)
         {
-            AppId = appId;
         }
 
-        public TWIdentity AppId { get; private set; }
         public int State { get; private set; } = 1;
         public DataSource CurrentSource { get; private set; }
 

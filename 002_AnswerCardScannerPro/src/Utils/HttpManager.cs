@@ -10,8 +10,6 @@ namespace AnswerCardScannerPro.Utils
     /// </summary>
     public class HttpResult
     {
-        public HttpStatusCode StatusCode { get; set; }
-
         public string Text { get; set; }
 
         public override string ToString()
@@ -76,7 +74,7 @@ namespace AnswerCardScannerPro.Utils
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
-                return new HttpResult { StatusCode = response.StatusCode, Text = reader.ReadToEnd() };
+                return new HttpResult { Text = reader.ReadToEnd() };
             }
         }
     }

@@ -87,12 +87,7 @@ namespace AnswerCardScannerPro.Utils
                 {
                     foreach (ManagementObject item in searcher.Get())
                     {
-                        list.Add(new PnPEntityInfo
-                        {
-                            Name = item["Name"] as string,
-                            Manufacturer = item["Manufacturer"] as string,
-                            PNPDeviceID = item["PNPDeviceID"] as string
-                        });
+                        list.Add(new PnPEntityInfo { Manufacturer = item["Manufacturer"] as string });
                     }
                 }
             }
@@ -109,10 +104,6 @@ namespace AnswerCardScannerPro.Utils
     /// </summary>
     public class PnPEntityInfo
     {
-        public string Name { get; set; }
-
         public string Manufacturer { get; set; }
-
-        public string PNPDeviceID { get; set; }
     }
 }
