@@ -244,13 +244,17 @@ namespace Quanevel.Common.Utility.Logger
         {
             try
             {
-                var osType = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem")
-            .Get().Cast<ManagementObject>()
+                object osType;
+                using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                using (var results = searcher.Get())
+                {
+                    osType = results.Cast<ManagementObject>()
             .Select(x => x.GetPropertyValue("Caption"))
             .FirstOrDefault();
+                }
                 // Falls back to "Unknown" when WMI returns no operating system row.
                 var osTypeStr = osType != null ? osType.ToString() : "Unknown";
-                var currenttime = DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+                var currenttime = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
                 Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject(
                     new Newtonsoft.Json.Linq.JProperty("appName", "教学助手"),
                     new Newtonsoft.Json.Linq.JProperty("clientVersion", NewUtils.Client_Version),

@@ -14,20 +14,36 @@ namespace Quanevel.Common.Utility.Logger
             LogManager.Instance.AttachLoggingMessage();
             LogManager.Instance.LoggingMessageEvent += Instance_LoggingMessageEvent;
             FormClosing += LoggingForm_FormClosing;
+            FormClosed += LoggingForm_FormClosed;
         }
 
         private void LoggingForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Hiding instead of closing keeps the form and its event subscription alive, so it can
-            // be shown again.
-            e.Cancel = true;
-            this.Hide();
+            // When the user closes it, hiding instead of closing keeps the form and its event
+            // subscription alive, so it can be shown again. An application exit or a Windows
+            // shutdown closes it.
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                this.Hide();
+            }
+        }
+
+        private void LoggingForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // A closed form is released and takes no more entries.
+            LogManager.Instance.LoggingMessageEvent -= Instance_LoggingMessageEvent;
         }
 
         private void Instance_LoggingMessageEvent(log4net.Core.LoggingEvent obj)
         {
             // The appenders raise this event on whatever thread logged the entry, so the UI work
-            // is marshalled onto the form's thread. This needs the window handle to exist.
+            // is marshalled onto the form's thread. This needs the window handle: before the form
+            // is first shown, or once it is gone, the entry goes to the log files alone.
+            if (!this.IsHandleCreated)
+            {
+                return;
+            }
             this.BeginInvoke(new Action(() =>
             {
                 // Any new entry reopens a hidden window, even one dropped just below by the Debug

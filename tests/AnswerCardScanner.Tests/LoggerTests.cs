@@ -70,6 +70,13 @@ namespace AnswerCardScanner.Tests
         [Fact]
         public void LoggingFormShowsNewEntriesColouredByLogger()
         {
+            using (new LoggingForm())
+            {
+                var early = "before shown " + Guid.NewGuid().ToString("N");
+                Log.Info(early);
+                Assert.Contains(early, LogText("LogInfo"));
+            }
+
             LoggingForm form = null;
             var ready = new ManualResetEventSlim();
             var ui = new Thread(() =>
@@ -108,6 +115,10 @@ namespace AnswerCardScanner.Tests
             Assert.Contains("[logwarning]:warn " + id, text);
             Assert.Equal(Color.Olive.ToArgb(), warnColour.ToArgb());
             Assert.Equal(Color.Red.ToArgb(), errorColour.ToArgb());
+
+            form.BeginInvoke(new Action(Application.Exit));
+            Assert.True(ui.Join(TimeSpan.FromSeconds(20)));
+            Assert.True(form.IsDisposed);
         }
     }
 }
