@@ -50,8 +50,9 @@ namespace AnswerCardScannerUtils
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
                     result = (T)serializer.Deserialize(reader);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Log.Error(ex, "", "1");
                     result = default(T);
                 }
             }
