@@ -14,6 +14,7 @@ namespace AnswerCardScanner.Update.Download
     public sealed class UpdateService
     {
         private static bool HasChecked;
+        private static readonly object CheckLock = new object();
 
         public static IUpdateApp UpdateApp { get; private set; }
         public static NewVersionJson newVersion { get; private set; }
@@ -103,6 +104,7 @@ namespace AnswerCardScanner.Update.Download
         /// </summary>
         public static void CheckAndShowUpdateWindow()
         {
+            var query = false;
             Task.Factory.StartNew(() =>
             {
                 // A cached reply is shown again without a server request.
@@ -112,10 +114,14 @@ namespace AnswerCardScanner.Update.Download
                 }
 
                 // HasChecked keeps a second check from querying while the first one is still
-                // pending.
-                if (!HasChecked)
+                // pending; the lock makes its test and set one step.
+                lock (CheckLock)
                 {
+                    query = !HasChecked;
                     HasChecked = true;
+                }
+                if (query)
+                {
                     var newVersion = GetNewVersion();
                     return newVersion;
                 }
@@ -139,9 +145,10 @@ namespace AnswerCardScanner.Update.Download
                             }, UpdateType.ShowDialog, System.Windows.Application.Current.MainWindow);
                         }));
                     }
-                    else
+                    else if (query)
                     {
-                        // No newer version resets the flag so a later check may ask again.
+                        // No newer version resets the flag so a later check may ask again. A check
+                        // that did not query leaves the flag to the one still pending.
                         HasChecked = false;
                     }
                 }

@@ -197,7 +197,7 @@ namespace AnswerCardScanner.Update.Download
         }
         void downloader_StateChanged(INetTask arg1, TaskState arg2)
         {
-            if (arg2 == TaskState.Error || arg2 == TaskState.Paused)
+            if (arg2 == TaskState.Error)
             {
                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -258,7 +258,7 @@ namespace AnswerCardScanner.Update.Download
             }
             Application.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
-                Progress = 1;
+                Progress = 100.0;
                 UpdateState = UpdateStateEnum.ReadyInstall;
                 if (DownComleted != null)
                 {
