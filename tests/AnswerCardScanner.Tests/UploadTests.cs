@@ -108,6 +108,12 @@ namespace AnswerCardScanner.Tests
 
             var row = new AliOssUploadInfoDal().GetList(true).Single(r => r.LocalTaskId == uploader.UploadInfo.LocalTaskId);
             Assert.Equal(2, row.Status);
+
+            var changed = new List<string>();
+            row.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            row.RetryCommand.Execute(null);
+            Assert.Contains("StatusStr", changed);
+            Assert.Contains("StatusColor", changed);
         }
     }
 }

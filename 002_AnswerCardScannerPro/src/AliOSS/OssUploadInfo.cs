@@ -54,6 +54,9 @@ namespace AnswerCardScannerPro.AliOSS
             {
                 isPause = value;
                 this.RaisePropertyChanged("IsPause");
+                // The status text and colour read the pause flag.
+                this.RaisePropertyChanged("StatusStr");
+                this.RaisePropertyChanged("StatusColor");
             }
         }
 
