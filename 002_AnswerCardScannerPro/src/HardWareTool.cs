@@ -148,7 +148,7 @@ namespace AnswerCardScannerPro
                 // a slow query may hang.
                 foreach (ManagementObject mo in cimobject.GetInstances(
                     new EnumerationOptions(null, new TimeSpan(0, 0, 3),
-                    10, false, false, true, true, true, true, true)))
+                    10, false, false, true, true, false, true, true)))
                 {
                     PropertyData pd = null;
                     pd = mo.Properties["InterfaceType"];
@@ -301,7 +301,7 @@ namespace AnswerCardScannerPro
                     if (net.NetworkInterfaceType == NetworkInterfaceType.Ethernet && net.GetPhysicalAddress().ToString().Length != 0)
                     {
                         string connectionRegPath = NetWorkAdaptersRegKeyPath + net.Id + @"\Connection";
-                        Microsoft.Win32.RegistryKey connRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(connectionRegPath, false);
+                        using (Microsoft.Win32.RegistryKey connRegistryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(connectionRegPath, false))
                         if (connRegistryKey != null)
                         {
                             //获得网卡设备名称,为了确认是物理网卡
