@@ -231,7 +231,7 @@ namespace AnswerCardScannerPro
 
 
         /// <summary>
-        /// Clears the whole scan data folder. It refuses while App.ScanStuList still holds students
+        /// Clears the scans from the data folder. It refuses while App.ScanStuList still holds students
         /// or while the current scanner is open. The delete runs off the UI thread, and the disk
         /// figures are recomputed afterwards.
         /// </summary>
@@ -262,24 +262,31 @@ namespace AnswerCardScannerPro
                         IsLoading = true;
                         AsyncHelper.DoAsync(() =>
                         {
-                            // A recursive delete removes the data folder itself as well as
-                            // everything under it.
-                            Directory.Delete(this.DataPath, true);
+                            // Only the scan folders are removed: each scan writes under a folder
+                            // named by its date, yyyy-MM-dd. The data folder and anything else in
+                            // it stay.
+                            foreach (var dayFolder in Directory.GetDirectories(this.DataPath))
+                            {
+                                DateTime day;
+                                if (DateTime.TryParseExact(Path.GetFileName(dayFolder), "yyyy-MM-dd", null, System.Globalization.DateTimeStyles.None, out day))
+                                {
+                                    Directory.Delete(dayFolder, true);
+                                }
+                            }
                         },
                         ee =>
                         {
                             IsLoading = false;
                             try
                             {
-                                ClientHardDiskInfo clientInfo = DiskInformationUtils.GetClientHardDiskInfo(AppDomain.CurrentDomain.BaseDirectory);
                                 ClientHardDiskInfo clientScanInfo = DiskInformationUtils.GetClientHardDiskInfo(this.DataPath);
 
                                 App.ScannerDataSize = clientScanInfo.ClientDataSpaceGB;
-                                App.FreeDiskSpace = clientInfo.DiskFreeSpaceGB;
-                                this.DiskFree = clientInfo.DiskFreeSpace;
+                                App.FreeDiskSpace = clientScanInfo.DiskFreeSpaceGB;
+                                this.DiskFree = clientScanInfo.DiskFreeSpace;
                                 this.UserdataSpace = clientScanInfo.ClientDataSpace;
-                                // The threshold is 1 GB of free space on the drive of the program
-                                // directory, not the drive of the data folder.
+                                // The threshold is 1 GB of free space on the drive of the data
+                                // folder.
                                 if (App.FreeDiskSpace < 1)
                                 {
                                     this.NoSpace = true;
@@ -409,7 +416,10 @@ namespace AnswerCardScannerPro
             },
             ee =>
             {
-
+                if (ee.Error != null)
+                {
+                    Log.Error(ee.Error, "", "1");
+                }
             });
         }
         /// <summary>
@@ -574,12 +584,11 @@ namespace AnswerCardScannerPro
 
                 try
                 {
-                    ClientHardDiskInfo clientInfo = DiskInformationUtils.GetClientHardDiskInfo(AppDomain.CurrentDomain.BaseDirectory);
                     ClientHardDiskInfo clientScanInfo = DiskInformationUtils.GetClientHardDiskInfo(this.DataPath);
 
                     App.ScannerDataSize = clientScanInfo.ClientDataSpaceGB;
-                    App.FreeDiskSpace = clientInfo.DiskFreeSpaceGB;
-                    this.DiskFree = clientInfo.DiskFreeSpace;
+                    App.FreeDiskSpace = clientScanInfo.DiskFreeSpaceGB;
+                    this.DiskFree = clientScanInfo.DiskFreeSpace;
                     this.UserdataSpace = clientScanInfo.ClientDataSpace;
                     // Below 1 GB free, a warning is queued to the UI thread and NoSpace is set.
                     if (App.FreeDiskSpace < 1)
