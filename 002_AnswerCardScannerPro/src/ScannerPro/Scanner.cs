@@ -135,7 +135,7 @@ namespace AnswerCardScannerPro.ScannerPro
         /// <summary>
         /// Rebuilds Caps from the capabilities the source reports as supported. A source that is
         /// already open is not reopened. A thrown exception is logged, and the method then returns
-        /// the last return code, which can still be Success.
+        /// Failure.
         /// </summary>
         public NTwain.Data.ReturnCode Open()
         {
@@ -165,6 +165,7 @@ namespace AnswerCardScannerPro.ScannerPro
             catch (Exception exp)
             {
                 Log.Error("打开扫描仪出错", exp);
+                rtc = NTwain.Data.ReturnCode.Failure;
             }
             return rtc;
         }
@@ -415,18 +416,17 @@ namespace AnswerCardScannerPro.ScannerPro
                 Cap setDpiYCap = Caps.FirstOrDefault(c => c.Name.ToUpper().Equals(SetDpiYCapId));
 
                 // The DPI from the user's scan model takes precedence over the Dpi property, and 0
-                // means not set. The same number is written to both Whole and Fraction of the
-                // TWFix32.
+                // means not set. The number is the Whole part of the TWFix32, with no Fraction.
                 NTwain.Data.TWFix32 fix32 = default(NTwain.Data.TWFix32);
                 if (App.User != null && App.User.ScanModelInfo != null && App.User.ScanModelInfo.Dpi != 0)
                 {
                     fix32.Whole = (short)App.User.ScanModelInfo.Dpi;
-                    fix32.Fraction = (ushort)App.User.ScanModelInfo.Dpi;
+                    fix32.Fraction = 0;
                 }
                 else
                 {
                     fix32.Whole = (short)Dpi;
-                    fix32.Fraction = (ushort)Dpi;
+                    fix32.Fraction = 0;
                 }
                 if (setDpiXCap != null)
                 {
