@@ -211,14 +211,15 @@ namespace AnswerCardScannerPro.ScannerPro
             var name = Getfilename();
             try
             {
-                var imageStream = e.GetNativeImageStream();
+                using (var imageStream = e.GetNativeImageStream())
+                {
                     var encoder = new JpegBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(imageStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None));
                     using (FileStream pagefile = new FileStream(name.Item1, FileMode.Create))
                     {
                         encoder.Save(pagefile);
                     }
-                    imageStream.Dispose();
+                }
             }
             catch (Exception exp)
             { Log.Error(exp); 
