@@ -446,12 +446,18 @@ namespace AnswerCardScannerPro
 
         private static void StartImage(List<string> choosescannerVm)
         {
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            var verified = false;
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                // VerifyData shows its prompts, so it is posted to the UI thread.
-                VerifyData(choosescannerVm);
+                // VerifyData shows its prompts, so it runs on the UI thread, and the import waits
+                // for its answer.
+                verified = VerifyData(choosescannerVm);
 
             }));
+            if (!verified)
+            {
+                return;
+            }
             // Every file in the source folder is copied, not only the .jpg files. File.Copy does
             // not overwrite, so this relies on PaperScanImagePath being a fresh GUID folder.
             foreach (var item in Directory.GetFiles(Path.GetDirectoryName(choosescannerVm[0])))
