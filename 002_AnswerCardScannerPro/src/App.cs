@@ -152,9 +152,13 @@ namespace AnswerCardScannerPro
             {
                 ConfigurationUtils.InitConfiguration();
                 dtimer = new DispatcherTimer(DispatcherPriority.Render, Application.Current.Dispatcher);
-                dtimer.Tick += dtimer_Tick;
-                // Every 60 s the tick runs on the UI dispatcher and reports saved students to the
-                // server.
+                // Every 60 s the tick reports saved students to the server on a worker thread, so
+                // the window does not wait on the server; the timer counts again once that ends.
+                dtimer.Tick += (s, ev) =>
+                {
+                    dtimer.Stop();
+                    AsyncHelper.DoAsync(() => dtimer_Tick(s, ev), done => dtimer.Start());
+                };
                 dtimer.Interval = TimeSpan.FromSeconds(60);
                 dtimer.Start();
                 UpdateService.RegisterApp(this);
