@@ -51,6 +51,7 @@ namespace AnswerCardScannerPro
         public static string ScanName;
         public static string PackageId;
         public static List<Student> ScanStuList;
+        private static readonly object ScanStuListLock = new object();
         public static DateTime BeginScan;
         public static int StudentIndex = 1;
         public static HttpClient HttpClient { get; } = new HttpClient() { Timeout = TimeSpan.FromSeconds(20) };
@@ -176,6 +177,20 @@ namespace AnswerCardScannerPro
         }
 
         /// <summary>
+        /// Changes a copy of ScanStuList that then replaces it, one change at a time, so the upload
+        /// threads and the UI thread never read the list while it is being changed.
+        /// </summary>
+        public static void ChangeScanStuList(Action<List<Student>> change)
+        {
+            lock (ScanStuListLock)
+            {
+                var students = new List<Student>(ScanStuList);
+                change(students);
+                ScanStuList = students;
+            }
+        }
+
+        /// <summary>
         /// Rebuilds students from saved upload records and queues their pending pages. ScanStuList
         /// must already be assigned before this is called.
         /// </summary>
@@ -231,7 +246,7 @@ namespace AnswerCardScannerPro
                         PageList.Add(pptemp);
                     }
                     model.PageList = PageList;
-                    ScanStuList.Add(model);
+                    ChangeScanStuList(l => l.Add(model));
                     // HasUploadSuccess is set when any row has Status 0. Only those rows are
                     // queued again, and each keeps its LocalTaskId so the existing record is
                     // reused.
@@ -356,7 +371,7 @@ namespace AnswerCardScannerPro
                         {
                             var dal2 = new TXOssUploadInfoDal();
                             dal2.DeleteStudent(model.StudentKey);
-                            ScanStuList.RemoveAll(x => { return x.StudentKey == model.StudentKey; });
+                            ChangeScanStuList(l => l.RemoveAll(x => { return x.StudentKey == model.StudentKey; }));
                         }
                     }
                 }
@@ -501,7 +516,7 @@ namespace AnswerCardScannerPro
                         // ScanOrder comes from StudentIndex, which increases once per student and
                         // is reset to 1 by StartLocal.
                         StudentIndex++;
-                        ScanStuList.Add(student);
+                        ChangeScanStuList(l => l.Add(student));
                         GetScanImage(student);
 
                     }
@@ -533,7 +548,7 @@ namespace AnswerCardScannerPro
                         student.PageList.Add(new PaperStu() { Page = 1, PicName = jpgname2, PicLocalPath = jpgname });
                         student.PageList.Add(new PaperStu() { Page = 2, PicName = jpgname3, PicLocalPath = savepath2 });
                         StudentIndex++;
-                        ScanStuList.Add(student);
+                        ChangeScanStuList(l => l.Add(student));
                         GetScanImage(student);
 
                     }
@@ -566,7 +581,7 @@ namespace AnswerCardScannerPro
                     student.PageList.Add(new PaperStu() { Page = 1, PicName = jpgname2, PicLocalPath = jpgname });
                     student.PageList.Add(new PaperStu() { Page = 2, PicName = jpgname3, PicLocalPath = savepath2 });
                     StudentIndex++;
-                    ScanStuList.Add(student);
+                    ChangeScanStuList(l => l.Add(student));
                     GetScanImage(student);
 
                 }
@@ -813,7 +828,7 @@ namespace AnswerCardScannerPro
                                     //删除文件系统重新add
                                     dal.DeleteOne(item.LocalTaskId);
                                     obj.BeginUpload = DateTime.Now;
-                                    ScanStuList.Add(obj);
+                                    ChangeScanStuList(l => l.Add(obj));
                                     NewStudent = true;
                                 }
                                 obj = ScanStuList.FirstOrDefault(y => { return y.StudentKey == item.StudentKey; });
@@ -1020,7 +1035,7 @@ namespace AnswerCardScannerPro
                                     {
                                         if (QuanonexServices.SaveUploadComlete(item))
                                         {
-                                            ScanStuList.Remove(item);
+                                            ChangeScanStuList(l => l.Remove(item));
                                             break;
                                         }
                                         else if (i < ForTotalCount - 1)
@@ -1240,7 +1255,7 @@ namespace AnswerCardScannerPro
                                 WebSocketServerFactory.GetInstances().eachMeaaget(result);
                                 var dal = new TXOssUploadInfoDal();
                                 dal.DeleteStudent(obj.StudentKey);
-                                ScanStuList.Remove(obj);
+                                ChangeScanStuList(l => l.Remove(obj));
                                 Success = true;
                                 break;
                             }
@@ -1263,7 +1278,7 @@ namespace AnswerCardScannerPro
                         // the page list is pushed over the socket with code 401 and action 9.
                         var dal = new TXOssUploadInfoDal();
                         dal.DeleteStudent(obj.StudentKey);
-                        ScanStuList.Remove(obj);
+                        ChangeScanStuList(l => l.Remove(obj));
                         ReturnResult result = new ReturnResult();
                         result.data = obj.PageList;
                         result.errorCode = "401";

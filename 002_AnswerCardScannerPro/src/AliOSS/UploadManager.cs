@@ -241,7 +241,7 @@ namespace AnswerCardScannerPro.AliOSS
                         WebSocketServerFactory.GetInstances().eachMeaaget(result);
                         // A student is removed only after the service confirms completion; failed
                         // ones stay and are retried on the next tick.
-                        App.ScanStuList.Remove(item);
+                        App.ChangeScanStuList(l => l.Remove(item));
                     }
                 }
             }

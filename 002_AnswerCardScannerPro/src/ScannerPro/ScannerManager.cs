@@ -304,7 +304,7 @@ namespace AnswerCardScannerPro.ScannerPro
 
                 // Added to the global list for template scans and answer-card scans alike. Only
                 // answer-card scans are sent on through SaveScanComlete.
-                App.ScanStuList.Add(stu);//修复多图问题，面板扫描会添加多次
+                App.ChangeScanStuList(l => l.Add(stu));//修复多图问题，面板扫描会添加多次
                 if (App.User.ScanModelInfo.IsScanTemplate==0)
                 {
                     QuanonexServices.SaveScanComlete(stu);
