@@ -1229,8 +1229,11 @@ namespace AnswerCardScannerPro
 
                 // Runs once per finished page, but completes the student only when every page has
                 // a non-empty PicPath. An empty PicPath is the marker for "not uploaded yet" that
-                // all UploadCount sums rely on.
-                if (obj.PageList.FindAll(x => { return !String.IsNullOrEmpty(x.PicPath); }).Count == obj.PageList.Count)
+                // all UploadCount sums rely on. Pages finish on several upload threads: the lock
+                // lets one of them complete the student, and a completed student has left
+                // ScanStuList.
+                lock (obj)
+                if (obj.PageList.FindAll(x => { return !String.IsNullOrEmpty(x.PicPath); }).Count == obj.PageList.Count && ScanStuList.Contains(obj))
                 {
                     #region 上传完成
 
