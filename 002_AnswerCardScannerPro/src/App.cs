@@ -779,12 +779,22 @@ namespace AnswerCardScannerPro
                     {
                         var dal = new TXOssUploadInfoDal();
                         var list = dal.GetList(true);
+                        // The students rebuilt in this pass. The first row of each queues every
+                        // page found beside its file.
+                        var rebuilt = new List<string>();
                         if (list != null && list.Count > 0)
                         {
                             foreach (var item in list)
                             {
                                 Student obj = ScanStuList.FirstOrDefault(x => { return x.StudentKey == item.StudentKey; });
                                 bool NewStudent = false;
+                                if (rebuilt.Contains(item.StudentKey))
+                                {
+                                    // Its page is already queued with the rest of the rebuilt
+                                    // student, so only the old row goes, as the first one did.
+                                    dal.DeleteOne(item.LocalTaskId);
+                                    continue;
+                                }
                                 if (obj == null)
                                 {
                                     //说明是重启了,造一个student
@@ -830,6 +840,7 @@ namespace AnswerCardScannerPro
                                     obj.BeginUpload = DateTime.Now;
                                     ChangeScanStuList(l => l.Add(obj));
                                     NewStudent = true;
+                                    rebuilt.Add(item.StudentKey);
                                 }
                                 obj = ScanStuList.FirstOrDefault(y => { return y.StudentKey == item.StudentKey; });
                                 // Pages whose local file is gone are not requeued.
