@@ -83,12 +83,12 @@ namespace Quanevel.Common.Utility.Logger
             try
             {
                 DirectoryInfo root = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory + filename);
-                var FileInfors = root.GetFiles().OrderBy(n => n.CreationTime);
-                if (FileInfors.Count() > 5)
+                var files = root.GetFiles().OrderBy(n => n.CreationTime);
+                if (files.Count() > 5)
                 {
                     var i = 1;
-                    var count = FileInfors.Count();
-                    foreach (var FormatInfor in FileInfors)
+                    var count = files.Count();
+                    foreach (var file in files)
                     {
                         // Deletes count - 5 files, oldest first. With 8 files, files 1-3 are
                         // deleted, the loop stops at i = 4, and 5 remain.
@@ -96,7 +96,7 @@ namespace Quanevel.Common.Utility.Logger
                         {
                             break;
                         }
-                        FormatInfor.Delete();
+                        file.Delete();
                         i++;
                     }
                 }
@@ -132,9 +132,8 @@ namespace Quanevel.Common.Utility.Logger
         {
             foreach (var item in appenders)
             {
-                if (item is RollingFileAppenderBase)
+                if (item is RollingFileAppenderBase appender)
                 {
-                    var appender = item as RollingFileAppenderBase;
                     // Removing the handler before adding it leaves each appender with exactly one
                     // handler, however many times this runs.
                     appender.LoggingMessageEvent -= LogManager_LoggingMessageEvent;
@@ -200,8 +199,8 @@ namespace Quanevel.Common.Utility.Logger
             {
                 using (Stream stream = webRequest.GetRequestStream())
                 {
-                    byte[] bypes = Encoding.UTF8.GetBytes(postStr);
-                    stream.Write(bypes, 0, bypes.Length);
+                    byte[] bytes = Encoding.UTF8.GetBytes(postStr);
+                    stream.Write(bytes, 0, bytes.Length);
                     stream.Close();
                 }
                 using (var webResponse = (HttpWebResponse)webRequest.GetResponse())

@@ -16,8 +16,8 @@ namespace Quanevel.Common.Utility.Logger
         private void InitializeComponent()
         {
             this.rtbMsg = new System.Windows.Forms.RichTextBox();
-            this.button1 = new System.Windows.Forms.Button();
-            this.btbGC = new System.Windows.Forms.Button();
+            this.btnClear = new System.Windows.Forms.Button();
+            this.btnGC = new System.Windows.Forms.Button();
             this.cbDebug = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 
@@ -32,26 +32,26 @@ namespace Quanevel.Common.Utility.Logger
             this.rtbMsg.TabIndex = 0;
             this.rtbMsg.Text = "";
             // 
-            // button1
+            // btnClear
             // 
-            this.button1.Location = new System.Drawing.Point(12, 8);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 1;
-            this.button1.Text = "清除日志";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnClear.Location = new System.Drawing.Point(12, 8);
+            this.btnClear.Name = "btnClear";
+            this.btnClear.Size = new System.Drawing.Size(75, 23);
+            this.btnClear.TabIndex = 1;
+            this.btnClear.Text = "清除日志";
+            this.btnClear.UseVisualStyleBackColor = true;
+            this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             // 
-            // btbGC
+            // btnGC
             // 
-            this.btbGC.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btbGC.Location = new System.Drawing.Point(563, 8);
-            this.btbGC.Name = "btbGC";
-            this.btbGC.Size = new System.Drawing.Size(32, 23);
-            this.btbGC.TabIndex = 2;
-            this.btbGC.Text = "GC";
-            this.btbGC.UseVisualStyleBackColor = true;
-            this.btbGC.Click += new System.EventHandler(this.btbGC_Click);
+            this.btnGC.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnGC.Location = new System.Drawing.Point(563, 8);
+            this.btnGC.Name = "btnGC";
+            this.btnGC.Size = new System.Drawing.Size(32, 23);
+            this.btnGC.TabIndex = 2;
+            this.btnGC.Text = "GC";
+            this.btnGC.UseVisualStyleBackColor = true;
+            this.btnGC.Click += new System.EventHandler(this.btnGC_Click);
             // 
             // cbDebug
             // 
@@ -69,8 +69,8 @@ namespace Quanevel.Common.Utility.Logger
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(607, 464);
             this.Controls.Add(this.cbDebug);
-            this.Controls.Add(this.btbGC);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnGC);
+            this.Controls.Add(this.btnClear);
             this.Controls.Add(this.rtbMsg);
             this.Name = "LoggingForm";
             this.Text = "LoggingForm";
@@ -79,8 +79,8 @@ namespace Quanevel.Common.Utility.Logger
         }
 
         private System.Windows.Forms.RichTextBox rtbMsg;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button btbGC;
+        private System.Windows.Forms.Button btnClear;
+        private System.Windows.Forms.Button btnGC;
         private System.Windows.Forms.CheckBox cbDebug;
     }
 }

@@ -88,12 +88,12 @@ namespace Quanevel.Common.Utility.Logger
             }));
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnClear_Click(object sender, EventArgs e)
         {
             rtbMsg.Clear();
         }
 
-        private void btbGC_Click(object sender, EventArgs e)
+        private void btnGC_Click(object sender, EventArgs e)
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
