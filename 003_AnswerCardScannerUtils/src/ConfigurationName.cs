@@ -65,10 +65,7 @@ namespace AnswerCardScannerUtils
 
         public static string pcUuidKey = "pcUuidKey";
 
-        /// <summary>
-        /// The field name and its key text differ; the key is "DPI150_PaperTypeTh".
-        /// </summary>
-        public static string PI150_PaperTypeTh = "DPI150_PaperTypeTh";
+        public static string DPI150_PaperTypeTh = "DPI150_PaperTypeTh";
 
         public static string PixelType = "PixelType";
 

@@ -16,8 +16,7 @@ namespace AnswerCardScannerUtils
         public static string CalculationSize(ClientHardDiskInfo leftInfo, ClientHardDiskInfo rightInfo)
         {
             string caculatLength = string.Empty;
-            double leftLen = leftInfo.TotalUsedLength;
-            double length = leftLen - rightInfo.TotalUsedLength;
+            double length = leftInfo.TotalUsedLength - rightInfo.TotalUsedLength;
             double intLength = length / 1024f;
             if (intLength > 1)
             {
@@ -49,9 +48,8 @@ namespace AnswerCardScannerUtils
             {
 
                 //客户端数据空间
-                double dataLength = 0;
                 // Bytes to MB. A missing directory counts as 0 and shows as "0M".
-                dataLength = GetDirectoryLength(dataPath) / 1024d / 1024d;
+                double dataLength = GetDirectoryLength(dataPath) / 1024d / 1024d;
                 resultInfo.TotalUsedLength = dataLength;
 
                 // Values of 1 GB or less are shown in MB. Data space uses one decimal in GB, while
@@ -77,10 +75,9 @@ namespace AnswerCardScannerUtils
                 }
 
                 //磁盘剩余空间
-                double diskFreeLength = 0;
                 // The free-space lookup uses the first character of dataPath as the drive letter,
                 // so a relative path or a UNC path gives a wrong or zero result.
-                diskFreeLength = GetCurrentHardDiskFreeSpace(dataPath) / 1024d / 1024d;
+                double diskFreeLength = GetCurrentHardDiskFreeSpace(dataPath) / 1024d / 1024d;
                 if ((diskFreeLength / 1024f) > 1)
                 {
                     resultInfo.DiskFreeSpace = ((diskFreeLength / 1024f).ToString("0.00")) + "G";
@@ -96,7 +93,7 @@ namespace AnswerCardScannerUtils
 
                 resultInfo.DiskFreeSpaceGB = 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
