@@ -122,8 +122,7 @@ namespace AnswerCardScanner.Update.Download
                 }
                 if (query)
                 {
-                    var newVersion = GetNewVersion();
-                    return newVersion;
+                    return GetNewVersion();
                 }
                 return null;
             }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default).ContinueWith(e =>

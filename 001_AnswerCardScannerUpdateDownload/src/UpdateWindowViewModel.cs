@@ -62,7 +62,7 @@ namespace AnswerCardScanner.Update.Download
             Version = UpdateService.GetVersionText(NewVersion.versionCode);
             InitCommands();
             InitDownLoad();
-            TotalSize = Math.Round(1.0 * double.Parse(UpdateService.newVersion.fileSize) / 1024 / 1024, 2);
+            TotalSize = Math.Round(double.Parse(UpdateService.newVersion.fileSize) / 1024 / 1024, 2);
         }
 
         private void InitDownLoad()
@@ -566,7 +566,7 @@ namespace AnswerCardScanner.Update.Download
                                     using (FileStream fileStream = new FileStream(fullName, FileMode.Create))
                                     {
                                         int size = 2048;
-                                        byte[] data = new byte[2048];
+                                        byte[] data = new byte[size];
                                         while (true)
                                         {
                                             size = zipStream.Read(data, 0, data.Length);
