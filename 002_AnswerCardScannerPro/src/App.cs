@@ -202,27 +202,27 @@ namespace AnswerCardScannerPro
                 {
                     // All rows of a group are assumed to share the student and storage fields, so
                     // only the first row is read for them.
-                    OssUploadInfo fitst = item.FirstOrDefault();
+                    OssUploadInfo first = item.FirstOrDefault();
                     Student model = new Student()
                     {
-                        UserId = fitst.UserId,
-                        StudentKey = fitst.StudentKey,
-                        MachineNo = fitst.machineNo,
-                        BatchNo = fitst.batchNo,
-                        SubjectId = fitst.SubjectId,
-                        SubjectNumId = fitst.SubjectNumId.ToString(),
-                        ExamId = fitst.ExamId,
-                        ExamNumId = fitst.ExamNumId.ToString(),
-                        ScanOrder = fitst.scanOrder.ToString(),
-                        RecogParam = fitst.recogParam,
-                        OrgaId = fitst.OrgaId,
-                        OssInfoModel = new OssInfo() { AccessKey = fitst.AccessKeyId, Bucket = fitst.BucketName, Secret = fitst.AccessKeySecret, EndPoint = fitst.EndPoint },
+                        UserId = first.UserId,
+                        StudentKey = first.StudentKey,
+                        MachineNo = first.machineNo,
+                        BatchNo = first.batchNo,
+                        SubjectId = first.SubjectId,
+                        SubjectNumId = first.SubjectNumId.ToString(),
+                        ExamId = first.ExamId,
+                        ExamNumId = first.ExamNumId.ToString(),
+                        ScanOrder = first.scanOrder.ToString(),
+                        RecogParam = first.recogParam,
+                        OrgaId = first.OrgaId,
+                        OssInfoModel = new OssInfo() { AccessKey = first.AccessKeyId, Bucket = first.BucketName, Secret = first.AccessKeySecret, EndPoint = first.EndPoint },
                     };
                     List<PaperStu> PageList = new List<PaperStu>();
-                    var list2 = item.ToList();
-                    bool HasUploadSuccess = false;
+                    var rows = item.ToList();
+                    bool HasPendingUpload = false;
                     int SuccessCount = 0;
-                    foreach (var i in list2)
+                    foreach (var i in rows)
                     {
                         PaperStu pptemp = new PaperStu()
                         {
@@ -237,7 +237,7 @@ namespace AnswerCardScannerPro
                         if (i.Status == 0)
                         {
                             pptemp.PicPath = "";
-                            HasUploadSuccess = true;
+                            HasPendingUpload = true;
                         }
                         else if (i.Status == 1)
                         {
@@ -247,12 +247,12 @@ namespace AnswerCardScannerPro
                     }
                     model.PageList = PageList;
                     ChangeScanStuList(l => l.Add(model));
-                    // HasUploadSuccess is set when any row has Status 0. Only those rows are
+                    // HasPendingUpload is set when any row has Status 0. Only those rows are
                     // queued again, and each keeps its LocalTaskId so the existing record is
                     // reused.
-                    if (HasUploadSuccess)
+                    if (HasPendingUpload)
                     {
-                        foreach (var temp in list2)
+                        foreach (var temp in rows)
                         {
                             if (temp.Status == 0)
                             {
@@ -285,12 +285,12 @@ namespace AnswerCardScannerPro
                     else
                     {
                         // Only when every row of the student is Status 1 is the student marked
-                        // status 2. Rows with any other status neither set HasUploadSuccess nor
+                        // status 2. Rows with any other status neither set HasPendingUpload nor
                         // count here, so such a student is left untouched.
-                        if (SuccessCount == list2.Count)
+                        if (SuccessCount == rows.Count)
                         {
                             var dal = new TXOssUploadInfoDal();
-                            dal.UpdateStatusByStudentkey(fitst.StudentKey, 2);
+                            dal.UpdateStatusByStudentkey(first.StudentKey, 2);
                         }
                     }
                 }
@@ -336,21 +336,21 @@ namespace AnswerCardScannerPro
                     // the first row of each group.
                     foreach (var item in list.GroupBy(x => { return x.StudentKey; }))
                     {
-                        OssUploadInfo fitst = item.FirstOrDefault();
+                        OssUploadInfo first = item.FirstOrDefault();
                         Student model = new Student()
                         {
-                            UserId = fitst.UserId,
-                            MachineNo = fitst.machineNo,
-                            BatchNo = fitst.batchNo,
-                            SubjectId = fitst.SubjectId,
-                            SubjectNumId = fitst.SubjectNumId.ToString(),
-                            ExamId = fitst.ExamId,
-                            ExamNumId = fitst.ExamNumId.ToString(),
-                            ScanOrder = fitst.scanOrder.ToString(),
-                            RecogParam = fitst.recogParam,
-                            OrgaId = fitst.OrgaId,
-                            StudentKey = fitst.StudentKey,
-                            OssInfoModel = new OssInfo() { AccessKey = fitst.AccessKeyId, Bucket = fitst.BucketName, Secret = fitst.AccessKeySecret, EndPoint = fitst.EndPoint },
+                            UserId = first.UserId,
+                            MachineNo = first.machineNo,
+                            BatchNo = first.batchNo,
+                            SubjectId = first.SubjectId,
+                            SubjectNumId = first.SubjectNumId.ToString(),
+                            ExamId = first.ExamId,
+                            ExamNumId = first.ExamNumId.ToString(),
+                            ScanOrder = first.scanOrder.ToString(),
+                            RecogParam = first.recogParam,
+                            OrgaId = first.OrgaId,
+                            StudentKey = first.StudentKey,
+                            OssInfoModel = new OssInfo() { AccessKey = first.AccessKeyId, Bucket = first.BucketName, Secret = first.AccessKeySecret, EndPoint = first.EndPoint },
                         };
                         List<PaperStu> PageList = new List<PaperStu>();
                         foreach (var i in item.ToList())
@@ -691,7 +691,7 @@ namespace AnswerCardScannerPro
                 ScannerManager.Instance.PaperScanImagePath = Path.Combine(MyLocalModel.LocalDataPath, DateTime.Now.ToString("yyyy-MM-dd"), Guid.NewGuid().ToString());
                 Directory.CreateDirectory(ScannerManager.Instance.PaperScanImagePath);
                 ScannerManager.Instance.PageIndex = 1;
-                ScannerManager.Instance.num = 1;
+                ScannerManager.Instance.SideIndex = 1;
                 ScannerManager.Instance.ImageStreamList.Clear();
                 ScannerManager.Instance.CurrentScanner.SetXferMech(XferMech.Native);
                 // The image and completion handlers are attached before Enable(true) so that no
@@ -762,7 +762,7 @@ namespace AnswerCardScannerPro
             result.message = "扫描完成!";
             result.actionId = "999";
             // Socket message 300 with action 999 tells the listener that scanning has finished.
-            WebSocketServerFactory.GetInstances().eachMeaaget(result);
+            WebSocketServerFactory.GetInstances().eachMessage(result);
         }
 
         public static void ReStartAllupload(bool netError = false)
@@ -811,7 +811,7 @@ namespace AnswerCardScannerPro
                                     {
                                         BatchNo = BatchNo,
                                         StudentKey = item.StudentKey,
-                                        ScanOrder = ScanOrder.ToString(),
+                                        ScanOrder = ScanOrder,
                                         ExamId = User.ExamId,
                                         OrgaId = User.OrgaId,
                                         ExamNumId = User.ExamNumId,
@@ -829,7 +829,7 @@ namespace AnswerCardScannerPro
                                     // gaps.
                                     for (int i = 1; i < 5; i++)
                                     {
-                                        var jpgname = "S" + ScanOrder.ToString() + "_" + i + ".jpg";
+                                        var jpgname = "S" + ScanOrder + "_" + i + ".jpg";
                                         var localfull = Path.Combine(Path.GetDirectoryName(item.LocalFile), jpgname);
                                         if (!File.Exists(localfull))
                                             break;
@@ -1266,7 +1266,7 @@ namespace AnswerCardScannerPro
                                 result.errorCode = "400";
                                 result.message = "上传完成!";
                                 result.actionId = "999";
-                                WebSocketServerFactory.GetInstances().eachMeaaget(result);
+                                WebSocketServerFactory.GetInstances().eachMessage(result);
                                 var dal = new TXOssUploadInfoDal();
                                 dal.DeleteStudent(obj.StudentKey);
                                 ChangeScanStuList(l => l.Remove(obj));
@@ -1298,7 +1298,7 @@ namespace AnswerCardScannerPro
                         result.errorCode = "401";
                         result.message = "模板上传完成!";
                         result.actionId = "9";
-                        WebSocketServerFactory.GetInstances().eachMeaaget(result);
+                        WebSocketServerFactory.GetInstances().eachMessage(result);
 
                     }
                     #endregion

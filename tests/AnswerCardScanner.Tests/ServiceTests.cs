@@ -131,7 +131,7 @@ namespace AnswerCardScanner.Tests
                 Assert.True(received.TryTake(out reply, 10000));
                 Assert.Equal(((int)HttpState.RequestError).ToString(), (string)reply["errorCode"]);
 
-                factory.eachMeaaget(new ReturnResult { errorCode = "300", message = "扫描完成!", actionId = "999" });
+                factory.eachMessage(new ReturnResult { errorCode = "300", message = "扫描完成!", actionId = "999" });
                 Assert.True(received.TryTake(out reply, 10000));
                 Assert.Equal("300", (string)reply["errorCode"]);
             }

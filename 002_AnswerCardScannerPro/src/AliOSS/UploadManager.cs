@@ -229,7 +229,7 @@ namespace AnswerCardScannerPro.AliOSS
             {
                 // Iterates over a copy because matching students are removed from App.ScanStuList
                 // inside the loop.
-                List<Student> studentList = new List<Student>(App.ScanStuList.ToArray());
+                List<Student> studentList = new List<Student>(App.ScanStuList);
                 foreach (var item in studentList)
                 {
                     if (QuanonexServices.SaveUploadComlete(item))
@@ -238,7 +238,7 @@ namespace AnswerCardScannerPro.AliOSS
                         result.errorCode = "400";
                         result.message = "上传完成!";
                         result.actionId = "999";
-                        WebSocketServerFactory.GetInstances().eachMeaaget(result);
+                        WebSocketServerFactory.GetInstances().eachMessage(result);
                         // A student is removed only after the service confirms completion; failed
                         // ones stay and are retried on the next tick.
                         App.ChangeScanStuList(l => l.Remove(item));

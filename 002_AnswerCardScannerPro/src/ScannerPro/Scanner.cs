@@ -323,10 +323,10 @@ namespace AnswerCardScannerPro.ScannerPro
             try
             {
                 string SetAutoCropCapId = "ICAPAUTOMATICBORDERDETECTION";
-                Cap sautoCutCap = Caps.FirstOrDefault(c => c.Name.ToUpper().Equals(SetAutoCropCapId));
-                if (sautoCutCap != null)
+                Cap autoCutCap = Caps.FirstOrDefault(c => c.Name.ToUpper().Equals(SetAutoCropCapId));
+                if (autoCutCap != null)
                 {
-                    sautoCutCap.Set(AutoCut);
+                    autoCutCap.Set(AutoCut);
                 }
             }
             catch (Exception exp)
@@ -454,11 +454,11 @@ namespace AnswerCardScannerPro.ScannerPro
                 // Values written to CAPXFERCOUNT: -1 means keep scanning until the feeder is
                 // empty. Otherwise 1 is used for OnePass and 2 for any other duplex mode.
                 string CAPXFERCOUNT = "CAPXFERCOUNT";
-                Cap dpiCap = Caps.FirstOrDefault(c => c.Name.ToUpper().Equals(CAPXFERCOUNT));
-                if (dpiCap != null)
+                Cap xferCountCap = Caps.FirstOrDefault(c => c.Name.ToUpper().Equals(CAPXFERCOUNT));
+                if (xferCountCap != null)
                 {
-                    int MAP = this.ScanMode == Duplex.OnePass ? 1 : 2;
-                    dpiCap.Set(MultiScan ? (-1) : MAP);
+                    int xferCount = this.ScanMode == Duplex.OnePass ? 1 : 2;
+                    xferCountCap.Set(MultiScan ? (-1) : xferCount);
                 }
             }
             catch (Exception exp)
@@ -582,7 +582,7 @@ namespace AnswerCardScannerPro.ScannerPro
                         errorMessage.errorCode = "501";
                         errorMessage.message = "未检测到纸张!";
                         errorMessage.actionId = "999";
-                        WebSocketServerFactory.GetInstances().eachMeaaget(errorMessage);
+                        WebSocketServerFactory.GetInstances().eachMessage(errorMessage);
                     }
                 }
             }
@@ -595,11 +595,11 @@ namespace AnswerCardScannerPro.ScannerPro
                 _ds.Close();
         }
 
-        public void AddImageFile(Student infoTuple)
+        public void AddImageFile(Student student)
         {
             if (OnReceivedImageFileForAnswerCard != null)
             {
-                OnReceivedImageFileForAnswerCard(infoTuple);
+                OnReceivedImageFileForAnswerCard(student);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace AnswerCardScannerPro.ScannerPro
         /// Side counter within a sheet, 1 or 2. After side 2 it resets to 1 and PageIndex moves on
         /// to the next sheet.
         /// </summary>
-        public int num = 1;
+        public int SideIndex = 1;
 
         ScannerManager()
         {
@@ -154,7 +154,7 @@ namespace AnswerCardScannerPro.ScannerPro
                     }), null);
                     // The list is copied before the call because it is cleared right after the
                     // save task is started.
-                    SaveImageAsync(this.ImageStreamList.Where(x => true).ToList());
+                    SaveImageAsync(this.ImageStreamList.ToList());
                     this.ImageStreamList.Clear();
                 }
 
@@ -170,7 +170,7 @@ namespace AnswerCardScannerPro.ScannerPro
                     rValue.errorCode = "402";
                     rValue.message = "模板扫描数量不匹配!";
                     rValue.actionId = "9";
-                    WebSocketServerFactory.GetInstances().eachMeaaget(rValue);
+                    WebSocketServerFactory.GetInstances().eachMessage(rValue);
                 }
 
                 CurrentScanner.IsOpen = false;
@@ -193,7 +193,7 @@ namespace AnswerCardScannerPro.ScannerPro
             errorMessage.errorCode = "500";
             errorMessage.message = e.ConvertToString();
             errorMessage.actionId = "999";
-            WebSocketServerFactory.GetInstances().eachMeaaget(errorMessage);
+            WebSocketServerFactory.GetInstances().eachMessage(errorMessage);
             if (CurrentScanner != null && CurrentScanner.OnScanError != null)
             {
                 CurrentScanner.OnScanError();
@@ -257,7 +257,7 @@ namespace AnswerCardScannerPro.ScannerPro
                 }
             }), null);
 
-            SaveImageAsync(this.ImageStreamList.Where(x=>true).ToList());
+            SaveImageAsync(this.ImageStreamList.ToList());
             this.ImageStreamList.Clear();
     }
 
@@ -279,7 +279,7 @@ namespace AnswerCardScannerPro.ScannerPro
                 {
                     BatchNo = App.PackageId,
                     StudentKey = Guid.NewGuid().ToString(),
-                    ScanOrder = index.ToString(),
+                    ScanOrder = index,
                     ExamId = App.User.ExamId,
                     ExamNumId = App.User.ExamNumId,
                     SubjectNumId = App.User.SubjectNumId,
@@ -350,16 +350,16 @@ namespace AnswerCardScannerPro.ScannerPro
                 }
                 else
                 {
-                    var SN_ = string.Format("S{0}_{1}", PageIndex, num);
+                    var SN_ = string.Format("S{0}_{1}", PageIndex, SideIndex);
                     var SN_group = string.Format("S{0}", PageIndex);
-                    Tuple<string, string, string, string> filename = new Tuple<string, string, string, string>(GetUniqueName(PaperScanImagePath, SN_, ".jpg"), num.ToString(), SN_group, PageIndex.ToString());
-                    if (num == 2)
+                    Tuple<string, string, string, string> filename = new Tuple<string, string, string, string>(GetUniqueName(PaperScanImagePath, SN_, ".jpg"), SideIndex.ToString(), SN_group, PageIndex.ToString());
+                    if (SideIndex == 2)
                     {
-                        num = 1;
+                        SideIndex = 1;
                         PageIndex++;
                         return filename;
                     }
-                    num++;
+                    SideIndex++;
                     return filename;
                 }
 
@@ -368,16 +368,16 @@ namespace AnswerCardScannerPro.ScannerPro
             //双面扫描
             else
             {
-                var SN_ = string.Format("S{0}_{1}", PageIndex, num);
+                var SN_ = string.Format("S{0}_{1}", PageIndex, SideIndex);
                 var SN_group = string.Format("S{0}", PageIndex);
-                Tuple<string, string, string, string> filename = new Tuple<string, string, string, string>(GetUniqueName(PaperScanImagePath, SN_, ".jpg"), num.ToString(), SN_group, PageIndex.ToString());
-                if (num == 2)
+                Tuple<string, string, string, string> filename = new Tuple<string, string, string, string>(GetUniqueName(PaperScanImagePath, SN_, ".jpg"), SideIndex.ToString(), SN_group, PageIndex.ToString());
+                if (SideIndex == 2)
                 {
-                    num = 1;
+                    SideIndex = 1;
                     PageIndex++;
                     return filename;
                 }
-                num++;
+                SideIndex++;
                 return filename;
             }
         }
@@ -418,7 +418,7 @@ namespace AnswerCardScannerPro.ScannerPro
             }
             catch (Exception exp)
             {
-                Log.Error((object)"关闭session出错", exp);
+                Log.Error("关闭session出错", exp);
             }
         }
     }

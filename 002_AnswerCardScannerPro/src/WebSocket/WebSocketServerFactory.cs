@@ -112,7 +112,7 @@ namespace AnswerCardScannerWebSocket
         /// <summary>
         /// 推送消息：sends the result to every open connection.
         /// </summary>
-        public void eachMeaaget(ReturnResult result)
+        public void eachMessage(ReturnResult result)
         {
             var text = JsonConvert.SerializeObject(result);
             List<IWebSocketConnection> open;
