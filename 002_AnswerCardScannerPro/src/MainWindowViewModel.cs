@@ -247,14 +247,14 @@ namespace AnswerCardScannerPro
                         // deleting then is blocked.
                         if (App.ScanStuList.Count > 0)
                         {
-                            var result = Msg.ShowInfo("提示", "数据正在上传中不能清理！", null);
+                            Msg.ShowInfo("提示", "数据正在上传中不能清理！", null);
                             return;
                         }
                         if (ScannerManager.Instance.CurrentScanner != null)
                         {
                             if (ScannerManager.Instance.CurrentScanner.IsOpen)
                             {
-                                var result = Msg.ShowInfo("提示", "正在扫描中不能清理！", null);
+                                Msg.ShowInfo("提示", "正在扫描中不能清理！", null);
                                 return;
                             }
                         }
@@ -310,12 +310,12 @@ namespace AnswerCardScannerPro
                             // the message depends on the delete result.
                             if (ee.Error == null)
                             {
-                                var result = Msg.ShowInfo("提示", "删除成功！", null);
+                                Msg.ShowInfo("提示", "删除成功！", null);
                             }
                             else
                             {
                                 Log.Error(ee.Error, "", "1");
-                                var result = Msg.ShowError("错误", ee.Error.Message, null);
+                                Msg.ShowError("错误", ee.Error.Message, null);
                             }
                         });
                     }
@@ -564,16 +564,16 @@ namespace AnswerCardScannerPro
                 try
                 {
                     string rootPath = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory);
-                    Process exep2 = new Process();
-                    exep2.StartInfo.WorkingDirectory = rootPath;
-                    exep2.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"AnswerCardSetup.exe";
+                    Process setupProcess = new Process();
+                    setupProcess.StartInfo.WorkingDirectory = rootPath;
+                    setupProcess.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"AnswerCardSetup.exe";
                     // The arguments are passed verbatim to the setup tool. WaitForExit blocks this
                     // worker until the tool ends, delaying everything after it.
-                    exep2.StartInfo.Arguments = string.Format("127.0.0.1  scan.answercard.example");
-                    exep2.StartInfo.CreateNoWindow = true;
-                    exep2.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    exep2.Start();
-                    exep2.WaitForExit();
+                    setupProcess.StartInfo.Arguments = "127.0.0.1  scan.answercard.example";
+                    setupProcess.StartInfo.CreateNoWindow = true;
+                    setupProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    setupProcess.Start();
+                    setupProcess.WaitForExit();
                 }
                 catch (Exception ex)
                 {
@@ -596,7 +596,7 @@ namespace AnswerCardScannerPro
                         this.NoSpace = true;
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            var result = Msg.ShowWarning("温馨提示", "磁盘剩余空间不足1G，请更改目录或清理磁盘！", System.Windows.Application.Current.MainWindow, "我知道了");
+                            Msg.ShowWarning("温馨提示", "磁盘剩余空间不足1G，请更改目录或清理磁盘！", System.Windows.Application.Current.MainWindow, "我知道了");
                         }));
                     }
                     else { this.NoSpace = false; }
@@ -607,7 +607,7 @@ namespace AnswerCardScannerPro
                         this.NeedClear = true;
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            var result = Msg.ShowWarning("温馨提示", "扫描数据大于30G，请及时清理！", System.Windows.Application.Current.MainWindow, "我知道了");
+                            Msg.ShowWarning("温馨提示", "扫描数据大于30G，请及时清理！", System.Windows.Application.Current.MainWindow, "我知道了");
                         }));
 
                     }
@@ -682,7 +682,7 @@ namespace AnswerCardScannerPro
                 retObject.message = "扫描仪未连接!";
             }
             retObject.actionId = "999";
-            WebSocketServerFactory.GetInstances().eachMeaaget(retObject);
+            WebSocketServerFactory.GetInstances().eachMessage(retObject);
             if (UsbScan == null || UsbScan.Count == 0)
             {
                 this.ScanUsbStatus = "扫描仪连接异常，请检查扫描仪设备及驱动";

@@ -126,7 +126,7 @@ namespace AnswerCardScannerPro
         /// </summary>
         /// <param name="owner"></param>
         /// <returns></returns>
-        public new bool? ShowDialog(DependencyObject owner = null)
+        public bool? ShowDialog(DependencyObject owner = null)
         {
             if (base.Owner == null)
             {

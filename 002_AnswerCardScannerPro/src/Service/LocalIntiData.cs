@@ -79,7 +79,7 @@ namespace AnswerCardScannerPro.Service
         /// <returns></returns>
         public static AnswerCardScannerPro.Models.LocalModel IntiPCData()
         {
-            AnswerCardScannerPro.Models.LocalModel list = new AnswerCardScannerPro.Models.LocalModel();
+            AnswerCardScannerPro.Models.LocalModel localModel = new AnswerCardScannerPro.Models.LocalModel();
             try
             {
                 SaveUserInstance = new DatEx(savePath);
@@ -89,7 +89,7 @@ namespace AnswerCardScannerPro.Service
                     if (SaveUserInstance.IsExist("LocalModel"))
                     {
                         // "as" gives null if the stored object is not a LocalModel.
-                        list = SaveUserInstance.GetData("LocalModel") as AnswerCardScannerPro.Models.LocalModel;
+                        localModel = SaveUserInstance.GetData("LocalModel") as AnswerCardScannerPro.Models.LocalModel;
                     }
                 }
 
@@ -98,15 +98,15 @@ namespace AnswerCardScannerPro.Service
             {
                 Quanevel.Common.Utility.Logger.Log.Error(e, "", "1");
             }
-            return list;
+            return localModel;
         }
 
 
         /// <summary>
         /// 保存配置信息
         /// </summary>
-        /// <param name="list"></param>
-        public static void SavePCData(AnswerCardScannerPro.Models.LocalModel list)
+        /// <param name="localModel"></param>
+        public static void SavePCData(AnswerCardScannerPro.Models.LocalModel localModel)
         {
 
             if (SaveUserInstance == null)
@@ -117,9 +117,9 @@ namespace AnswerCardScannerPro.Service
 
             // Settings are saved only after a machine number exists, so settings from an
             // unregistered machine are not kept.
-            if (list!=null && !string.IsNullOrEmpty(list.PcNum))
+            if (localModel!=null && !string.IsNullOrEmpty(localModel.PcNum))
             {
-                SaveUserInstance.SetData("LocalModel", list);
+                SaveUserInstance.SetData("LocalModel", localModel);
                 SaveUserInstance.SaveDataInfo(savePath);
             }
 

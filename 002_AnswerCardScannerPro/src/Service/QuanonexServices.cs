@@ -21,9 +21,6 @@ namespace AnswerCardScannerPro.Service
         /// <returns></returns>
         public static bool SaveScanComlete(AnswerCardScannerPro.Models.Student stu)
         {
-            // Every failure path, whether a non-success retCode or an exception, falls through to
-            // this false.
-            bool ss = false;
             try
             {
                 string url = ConfigurationManager.AppSettings["ScanInterfaceDomain"] + ConfigurationManager.AppSettings["SaveScanUrl"];
@@ -59,7 +56,9 @@ namespace AnswerCardScannerPro.Service
             {
                 Quanevel.Common.Utility.Logger.Log.Error(e, "", "1");
             }
-            return ss;
+            // Every failure path, whether a non-success retCode or an exception, falls through to
+            // this false.
+            return false;
         }
 
 
@@ -123,11 +122,9 @@ namespace AnswerCardScannerPro.Service
         /// <returns></returns>
         public static bool VerifyToken()
         {
-            bool ss = false;
-
             try
             {
-                string url = ConfigurationManager.AppSettings["ScanInterfaceDomain"] + ConfigurationManager.AppSettings["verifyToken"]; ;
+                string url = ConfigurationManager.AppSettings["ScanInterfaceDomain"] + ConfigurationManager.AppSettings["verifyToken"];
                 // The token goes into the query string unencoded, along with the user id and
                 // machine number.
                 string strPar = "token=" + App.User.Token + "&userId=" + App.User.Id + "&machineNo=" + App.MyLocalModel.PcNum;
@@ -154,7 +151,7 @@ namespace AnswerCardScannerPro.Service
                 Quanevel.Common.Utility.Logger.Log.Error(e, "", "1");
             }
 
-            return ss;
+            return false;
         }
 
 
@@ -250,23 +247,21 @@ namespace AnswerCardScannerPro.Service
         /// <returns></returns>
         public static bool SaveUploadComlete(AnswerCardScannerPro.Models.Student stu)
         {
-            // As in SaveScanComlete, any failure returns false.
-            bool ss = false;
             try
             {
                 JsonSerializerSettings settings = new JsonSerializerSettings();
                 settings.NullValueHandling = NullValueHandling.Ignore;
                 var pars = Newtonsoft.Json.JsonConvert.SerializeObject(stu, settings);
-                var attendanceList = Newtonsoft.Json.JsonConvert.DeserializeObject<AnswerCardScannerPro.Models.Student>(pars);
+                var studentModel = Newtonsoft.Json.JsonConvert.DeserializeObject<AnswerCardScannerPro.Models.Student>(pars);
 
-                var attlist = attendanceList.PageList.ToList();
-                foreach (var item in attlist)
+                var pages = studentModel.PageList.ToList();
+                foreach (var item in pages)
                 {
                     // A bucket prefix is added only once, and paths holding the literal "null" are
                     // left alone. A null PicPath throws and the method returns false.
-                    if (!item.PicPath.Contains(attendanceList.OssInfoModel.Bucket) && item.PicPath != "null")
+                    if (!item.PicPath.Contains(studentModel.OssInfoModel.Bucket) && item.PicPath != "null")
                     {
-                        item.PicPath = attendanceList.OssInfoModel.Bucket + "/" + item.PicPath;
+                        item.PicPath = studentModel.OssInfoModel.Bucket + "/" + item.PicPath;
                     }
                     // Any page path containing "modelSave" ends the call with true, and nothing is
                     // posted.
@@ -275,10 +270,10 @@ namespace AnswerCardScannerPro.Service
                         return true;
                     }
                 }
-                attendanceList.PageList = attlist;
+                studentModel.PageList = pages;
 
                 string url = ConfigurationManager.AppSettings["ScanInterfaceDomain"] + ConfigurationManager.AppSettings["SaveUploadUrl"];
-                 pars = Newtonsoft.Json.JsonConvert.SerializeObject(attendanceList, settings);
+                 pars = Newtonsoft.Json.JsonConvert.SerializeObject(studentModel, settings);
 
                 // This is a second copy so the keys can be cleared before posting, while the
                 // caller's stu keeps them.
@@ -300,7 +295,8 @@ namespace AnswerCardScannerPro.Service
             {
                 Quanevel.Common.Utility.Logger.Log.Error(e, "", "1");
             }
-            return ss;
+            // As in SaveScanComlete, any failure returns false.
+            return false;
         }
 
 

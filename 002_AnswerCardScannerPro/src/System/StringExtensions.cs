@@ -191,7 +191,7 @@ namespace System
             {
                 message = System.Text.Encoding.UTF8.GetString(msgBytes);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 message = "非UTF8字符串";
             }
@@ -264,7 +264,7 @@ namespace System
                         GZipStream.Close();
                         bytes = memoryStream.ToArray();
                     }
-                    catch(Exception ex)
+                    catch(Exception)
                     {
                         bytes = null;
                     }                
@@ -305,7 +305,7 @@ namespace System
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -348,7 +348,7 @@ namespace System
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -375,7 +375,7 @@ namespace System
                 var ICryptoTransform = mAesServiceProvider.CreateDecryptor();
                 decryptBytes = ICryptoTransform.TransformFinalBlock(enBytes, 0, enBytes.Length);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
