@@ -94,7 +94,7 @@ namespace AnswerCardScannerPro
         DispatcherTimer dtimer;
 
 
-        public static int TXOssPartialSize
+        public static int AliOssPartialSize
         {
             get
             {

@@ -31,7 +31,7 @@ namespace AnswerCardScannerPro.Network.AliOSS
         /// </summary>
         public static Uploader CreateInstance(string localFile, OssInfo ossInfo, string remotePath, int taskType, string picName, int page, Student student)
         {
-            return new Uploader(localFile, ossInfo, remotePath, taskType, picName, page, student, App.TXOssPartialSize);
+            return new Uploader(localFile, ossInfo, remotePath, taskType, picName, page, student, App.AliOssPartialSize);
         }
 
         public OssUploadInfo UploadInfo { get; private set; }
